@@ -8,7 +8,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Infrastructure.Constants
     /// </summary>
     public static class CacheKeys
     {
-        public const string SaleOfTheDayCacheKey = "nop.pres.7spikes.saleoftheday";
+        public const string SaleOfTheDayCacheKey = "nop.pres.norveria.saleoftheday";
 
         /// <summary>
         /// Each getter returns a new CacheKey, so callers can fill in its placeholders without
