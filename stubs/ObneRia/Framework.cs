@@ -238,12 +238,12 @@ namespace ObneRia.Nop.Framework.Migrations
 {
     public abstract class BasenorveRiaSchemaMigration : Migration
     {
-        /// <summary>
-        /// The host creates migrations with its migration manager at hand; the base needs nothing from it.
-        /// </summary>
         protected BasenorveRiaSchemaMigration(IMigrationManager migrationManager)
         {
+            this.MigrationManager = migrationManager;
         }
+
+        protected IMigrationManager MigrationManager { get; }
 
         /// <summary>
         /// Creates the table from T's properties (Id as the identity key, the rest nullable), or
