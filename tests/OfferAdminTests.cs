@@ -114,7 +114,10 @@ namespace Tests
             shop.InScope(provider => provider.GetRequiredService<ISaleOfTheDayService>().CreateOffer(new SaleOfTheDayOffer { Title = "Second deal" }));
             var client = shop.Client();
 
-            Assert.Equal("{}", await client.PostFormAsync($"{Admin}/DeleteOffer/1"));
+            Assert.Equal(System.Net.HttpStatusCode.MethodNotAllowed, (await client.GetAsync($"{Admin}/DeleteOffer/1")).StatusCode);
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, (await client.PostAsync($"{Admin}/DeleteOffer/1", null)).StatusCode);
+            var token = System.Text.RegularExpressions.Regex.Match(await client.GetStringAsync($"{Admin}/List"), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            Assert.Equal("{}", await client.PostFormAsync($"{Admin}/DeleteOffer/1", ("__RequestVerificationToken", token)));
             Assert.Equal(new[] { "Second deal" }, shop.Rows<SaleOfTheDayOffer>().Select(o => o.Title));
 
             var response = await client.PostAsync($"{Admin}/Delete/2", null);

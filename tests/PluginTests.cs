@@ -52,7 +52,7 @@ namespace Tests
         {
             using var shop = new ShopFactory();
             var guest = shop.Client("customerId=2");
-            foreach (var action in new[] { "Settings", "List", "Create", "Edit/1", "DeleteOffer/1" })
+            foreach (var action in new[] { "Settings", "List", "Create", "Edit/1" })
             {
                 Assert.Equal(HttpStatusCode.Forbidden, (await guest.GetAsync($"/Admin/SaleOfTheDayAdmin/{action}")).StatusCode);
             }

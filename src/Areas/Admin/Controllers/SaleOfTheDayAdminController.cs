@@ -283,6 +283,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Areas.Admin.Controllers
 		/// Used by the grid's delete button; it returns empty JSON instead of redirecting, and the
 		/// search model is ignored.
 		/// </summary>
+		[HttpPost, ValidateAntiForgeryToken]
 		public ActionResult DeleteOffer(int id, SaleOfTheDayOfferAdminSearchModel searchModel)
 		{
 			var offer = this._saleOfTheDayService.GetOfferById(id);
