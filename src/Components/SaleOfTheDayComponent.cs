@@ -1,30 +1,17 @@
 using ISaleOfTheDayService = ObneRia.Nop.Plugins.SaleOfTheDay.Services.ISaleOfTheDayService;
-using SaleOfTheDayOffer = ObneRia.Nop.Plugins.SaleOfTheDay.Domain.SaleOfTheDayOffer;
 using CacheKeys = ObneRia.Nop.Plugins.SaleOfTheDay.Infrastructure.Constants.CacheKeys;
 using Plugin = ObneRia.Nop.Plugins.SaleOfTheDay.Infrastructure.Constants.Plugin;
-using SaleOfTheDayListModel = ObneRia.Nop.Plugins.SaleOfTheDay.Models.SaleOfTheDayListModel;
 using IProductModelFactory = Nop.Web.Factories.IProductModelFactory;
-using IStoreContext = Nop.Core.IStoreContext;
-using ConditionService = ObneRia.Nop.Conditions.Services.IConditionService;
-using ConditionChecker = ObneRia.Nop.Conditions.Helpers.IConditionChecker;
-using SchedulingService = ObneRia.Nop.Scheduling.Services.ISchedulingService;
-using SchedulingChecker = ObneRia.Nop.Scheduling.Helpers.ISchedulingChecker;
-using EntityWidgetMappingService = ObneRia.Nop.Mappings.Services.IEntityWidgetMappingService;
 using ObneRia.Nop.Plugins.SaleOfTheDay.Models;
 using Microsoft.AspNetCore.Mvc;
-using NopWorkContext = Nop.Core.IWorkContext;
 using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Core.Domain.Media;
+using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.Customers;
 using Nop.Services.Catalog;
-using Customer = Nop.Core.Domain.Customers.Customer;
 using Nop.Services.Media;
 using Nop.Services.Localization;
-using EntityMappingService = ObneRia.Nop.Mappings.Services.IEntityMappingService;
-using EntityMapping = ObneRia.Nop.Mappings.Domain.EntityMapping;
-using StoreMappingService = Nop.Services.Stores.IStoreMappingService;
-using IWebHelper = Nop.Core.IWebHelper;
 using Category = Nop.Core.Domain.Catalog.Category;
 using Manufacturer = Nop.Core.Domain.Catalog.Manufacturer;
 using Product = Nop.Core.Domain.Catalog.Product;
@@ -40,19 +27,12 @@ using System.Linq;
 using ObneRia.Nop.Framework.Components;
 using ObneRia.Nop.Plugins.SaleOfTheDay.Domain;
 using ObneRia.Nop.Conditions.Domain;
-using Condition = ObneRia.Nop.Conditions.Domain.Condition;
-using Theme = ObneRia.Nop.Framework.Theme.ThemeHelper;
+using ObneRia.Nop.Framework.Theme;
 using ObneRia.Nop.Plugins.SaleOfTheDay.Mappings;
 using Nop.Web.Models.Catalog;
-using Nop.Services.Catalog;
-using Nop.Services.Media;
 using Nop.Web.Models.Media;
-using Keys = ObneRia.Nop.Plugins.SaleOfTheDay.Infrastructure.Constants.CacheKeys;
 using ObneRia.Nop.Conditions.Services;
 using ObneRia.Nop.Conditions.Helpers;
-using ObneRia.Nop.Mappings.Domain;
-using ObneRia.Nop.Mappings.Services;
-using ObneRia.Nop.Scheduling.Domain;
 using ObneRia.Nop.Scheduling.Services;
 using ObneRia.Nop.Scheduling.Helpers;
 
@@ -67,34 +47,34 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
     {
         private readonly IStaticCacheManager _staticCacheManager;
         private readonly IProductModelFactory _productModelFactory;
-        private readonly NopWorkContext _workContext;
+        private readonly IWorkContext _workContext;
         private readonly ISaleOfTheDayService _saleOfTheDayService;
         private readonly IProductService _productService;
         private readonly IManufacturerService _manufacturerService;
         private readonly ICategoryService _categoryService;
-        private readonly ConditionService _conditionService;
-        private readonly ConditionChecker _conditionChecker;
-        private readonly SchedulingService _schedulingService;
-        private readonly SchedulingChecker _schedulingChecker;
-        private readonly EntityWidgetMappingService _entityWidgetMappingService;
+        private readonly IConditionService _conditionService;
+        private readonly IConditionChecker _conditionChecker;
+        private readonly ISchedulingService _schedulingService;
+        private readonly ISchedulingChecker _schedulingChecker;
+        private readonly IEntityWidgetMappingService _entityWidgetMappingService;
         private readonly IStoreContext _storeContext;
         private readonly IPictureService _pictureService;
         private readonly ILocalizationService _localizationService;
         private readonly IWebHelper _webHelper;
-        private readonly EntityMappingService _entityMappingService;
-        private readonly StoreMappingService _storeMappingService;
-        private readonly global::Nop.Core.Domain.Media.MediaSettings _mediaSettings;
+        private readonly IEntityMappingService _entityMappingService;
+        private readonly IStoreMappingService _storeMappingService;
+        private readonly MediaSettings _mediaSettings;
         private readonly SaleOfTheDaySettings _saleOfTheDaySettings;
-        private readonly global::Nop.Core.Domain.Cms.WidgetSettings _widgetSettings;
+        private readonly WidgetSettings _widgetSettings;
 
         public SaleOfTheDayComponent(IProductModelFactory productModelFactory,
-                                          NopWorkContext workContext,
-                                          EntityWidgetMappingService entityWidgetMappingService,
+                                          IWorkContext workContext,
+                                          IEntityWidgetMappingService entityWidgetMappingService,
                                           ISaleOfTheDayService saleOfTheDayService,
-                                          ConditionService conditionService,
-                                          ConditionChecker conditionChecker,
-                                          SchedulingService schedulingService,
-                                          SchedulingChecker schedulingChecker,
+                                          IConditionService conditionService,
+                                          IConditionChecker conditionChecker,
+                                          ISchedulingService schedulingService,
+                                          ISchedulingChecker schedulingChecker,
                                           IProductService productService,
                                           IStoreContext storeContext,
                                           IPictureService pictureService,
@@ -102,12 +82,12 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
                                           IWebHelper webHelper,
                                           ICategoryService categoryService,
                                           IManufacturerService manufacturerService,
-                                          EntityMappingService entityMappingService,
-                                          StoreMappingService storeMappingService,
+                                          IEntityMappingService entityMappingService,
+                                          IStoreMappingService storeMappingService,
                                           IStaticCacheManager staticCacheManager,
-                                          global::Nop.Core.Domain.Media.MediaSettings mediaSettings,
+                                          MediaSettings mediaSettings,
                                           SaleOfTheDaySettings saleOfTheDaySettings,
-                                          global::Nop.Core.Domain.Cms.WidgetSettings widgetSettings)
+                                          WidgetSettings widgetSettings)
         {
             this._productModelFactory = productModelFactory;
             this._workContext = workContext;
@@ -210,7 +190,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
             var model = new SaleOfTheDayListModel
             {
                 SaleOfTheDayOffers = this.GetDefaultPublicModels(currentCustomer, productId, categoryId, manufacturerId, widgetZone),
-                Theme = Theme.GetPluginTheme("ObneRia.Nop.Plugins.SaleOfTheDay")
+                Theme = ThemeHelper.GetPluginTheme("ObneRia.Nop.Plugins.SaleOfTheDay")
             };
 
             return model;
@@ -397,7 +377,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
                 // The first picture returned becomes the default. With no pictures the URLs are
                 // empty strings but the title and alt text still use the product name.
                 var defaultPicture = pictures.FirstOrDefault();
-                var defaultPictureModel = new global::Nop.Web.Models.Media.PictureModel
+                var defaultPictureModel = new PictureModel
                 {
                     ImageUrl = (defaultPicture != null ? this._pictureService.GetPictureUrl(defaultPicture.Id, defaultPictureSize, !isAssociatedProduct) : string.Empty),
                     FullSizeImageUrl = (defaultPicture != null ? this._pictureService.GetPictureUrl(defaultPicture.Id, 0, !isAssociatedProduct) : string.Empty),
@@ -414,10 +394,10 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
                     string.Format(this._localizationService.GetResource("Media.Product.ImageAlternateTextFormat.Details"), productOverviewModel.ProductOverviewModel.Name);
 
                 //all pictures
-                var pictureModels = new List<global::Nop.Web.Models.Media.PictureModel>();
+                var pictureModels = new List<PictureModel>();
                 foreach (var picture in pictures)
                 {
-                    var pictureModel = new global::Nop.Web.Models.Media.PictureModel
+                    var pictureModel = new PictureModel
                     {
                         ImageUrl = (picture != null ? this._pictureService.GetPictureUrl(picture.Id, this._mediaSettings.ProductThumbPictureSizeOnProductDetailsPage) : string.Empty),
                         FullSizeImageUrl = (picture != null ? this._pictureService.GetPictureUrl(picture.Id) : string.Empty),
