@@ -13,9 +13,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Mappings
     {
         public static SaleOfTheDayOfferModel ToModel(this SaleOfTheDayOffer entity)
         {
-            var model = entity.MapTo<SaleOfTheDayOffer, SaleOfTheDayOfferModel>();
-
-            return model;
+            return entity.MapTo<SaleOfTheDayOffer, SaleOfTheDayOfferModel>();
         }
 
         /// <summary>
@@ -23,9 +21,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Mappings
         /// </summary>
         public static SaleOfTheDayOffer ToEntity(this SaleOfTheDayOfferModel model)
         {
-            var saleEntity = model.MapTo<SaleOfTheDayOfferModel, SaleOfTheDayOffer>();
-
-            return saleEntity;
+            return model.MapTo<SaleOfTheDayOfferModel, SaleOfTheDayOffer>();
         }
 
         /// <summary>
@@ -34,9 +30,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Mappings
         /// </summary>
         public static SaleOfTheDayOffer ToEntity(this SaleOfTheDayOfferModel model, SaleOfTheDayOffer destination)
         {
-            var saleEntity = model.MapTo<SaleOfTheDayOfferModel, SaleOfTheDayOffer>(destination);
-
-            return saleEntity;
+            return model.MapTo<SaleOfTheDayOfferModel, SaleOfTheDayOffer>(destination);
         }
     }
 }

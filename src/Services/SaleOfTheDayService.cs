@@ -33,9 +33,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Services
         /// </summary>
         public IList<SaleOfTheDayOffer> GetAllOffers()
         {
-            var query = this._saleOfTheDayOfferRepository.Table.Select(s => s).ToList();
-
-            return query;
+            return this._saleOfTheDayOfferRepository.Table.ToList();
         }
 
         /// <summary>
@@ -43,9 +41,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Services
         /// </summary>
         public SaleOfTheDayOffer GetOfferById(int id)
         {
-            SaleOfTheDayOffer result = this._saleOfTheDayOfferRepository.GetById(id);
-
-            return result;
+            return this._saleOfTheDayOfferRepository.GetById(id);
         }
 
         /// <summary>
@@ -102,7 +98,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Services
             // An offer mapped to the same zone twice appears twice, once per mapping row.
             var query = (from offer in this._saleOfTheDayOfferRepository.Table
                          join entityWidgetMapping in this._entityWidgetMappingRepository.Table on offer.Id equals entityWidgetMapping.EntityId
-                         where (int)entityWidgetMapping.EntityType == (int)Plugin.EntityType &&
+                         where entityWidgetMapping.EntityType == Plugin.EntityType &&
                                entityWidgetMapping.WidgetZone == widgetZone &&
                                offer.Published
                          orderby entityWidgetMapping.DisplayOrder

@@ -13,13 +13,13 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Areas.Admin.Extensions
 		/// </summary>
 		public static SaleOfTheDaySettingsModel ToModel(this SaleOfTheDaySettings entity)
 		{
-			return ObneRia.Nop.Framework.AutoMapper.AutoMapperConfigurationnorveRia
+			return AutoMapperConfigurationnorveRia
 				.MapTo<SaleOfTheDaySettings, SaleOfTheDaySettingsModel>(entity);
 		}
 
 		public static SaleOfTheDaySettings ToEntity(this SaleOfTheDaySettingsModel model)
 		{
-			return ObneRia.Nop.Framework.AutoMapper.AutoMapperConfigurationnorveRia
+			return AutoMapperConfigurationnorveRia
 				.MapTo<SaleOfTheDaySettingsModel, SaleOfTheDaySettings>(model);
 		}
 
@@ -29,7 +29,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Areas.Admin.Extensions
 		/// </summary>
 		public static SaleOfTheDaySettings ToEntity(this SaleOfTheDaySettingsModel model, SaleOfTheDaySettings destination)
 		{
-			return ObneRia.Nop.Framework.AutoMapper.AutoMapperConfigurationnorveRia
+			return AutoMapperConfigurationnorveRia
 				.MapTo<SaleOfTheDaySettingsModel, SaleOfTheDaySettings>(model, destination);
 		}
 
@@ -39,13 +39,13 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Areas.Admin.Extensions
 
 		public static SaleOfTheDayOfferAdminModel ToModel(this SaleOfTheDayOffer entity)
 		{
-			return ObneRia.Nop.Framework.AutoMapper.AutoMapperConfigurationnorveRia
+			return AutoMapperConfigurationnorveRia
 				.MapTo<SaleOfTheDayOffer, SaleOfTheDayOfferAdminModel>(entity);
 		}
 
 		public static SaleOfTheDayOffer ToEntity(this SaleOfTheDayOfferAdminModel model)
 		{
-			return ObneRia.Nop.Framework.AutoMapper.AutoMapperConfigurationnorveRia
+			return AutoMapperConfigurationnorveRia
 				.MapTo<SaleOfTheDayOfferAdminModel, SaleOfTheDayOffer>(model);
 		}
 
@@ -55,7 +55,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Areas.Admin.Extensions
 		/// </summary>
 		public static SaleOfTheDayOffer ToEntity(this SaleOfTheDayOfferAdminModel model, SaleOfTheDayOffer destination)
 		{
-			return ObneRia.Nop.Framework.AutoMapper.AutoMapperConfigurationnorveRia
+			return AutoMapperConfigurationnorveRia
 				.MapTo<SaleOfTheDayOfferAdminModel, SaleOfTheDayOffer>(model, destination);
 		}
 
