@@ -213,15 +213,15 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
                 CacheKeys.SaleOfTheDayOffersByWidgetZonesCacheKey,
                 widgetZone, this._storeContext.CurrentStore.Id);
 
-            var models = this._staticCacheManager.Get(
+            var offers = this._staticCacheManager.Get(
                 cacheKey,
                 () => this._saleOfTheDayService.GetAllPublishedOffersByWidgetZone(widgetZone));
 
             // Schedule and condition checks run on every request, outside the cache, because their
             // results depend on time, customer and page.
-            if (models.Count > 0)
+            if (offers.Count > 0)
             {
-                models = models.Where(x =>
+                offers = offers.Where(x =>
                 {
                     var schedule = this._schedulingService.GetScheduleByEntityTypeAndEntityId(
                         Plugin.EntityType, x.Id);
@@ -236,7 +236,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
                     return this._schedulingChecker.Check(schedule);
                 }).ToList();
 
-                models = models.Where(x =>
+                offers = offers.Where(x =>
                 {
                     var condition = this._conditionService.GetConditionByEntityTypeAndEntityId(
                         Plugin.EntityType, x.Id, true);
@@ -283,7 +283,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
 
             var sotdModels = new List<SaleOfTheDayOfferModel>();
 
-            if (models.Count == 0)
+            if (offers.Count == 0)
             {
                 return sotdModels;
             }
@@ -292,9 +292,9 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
             // memory, avoiding one query per offer.
             var allSotdMappings = this._entityMappingService.GetAllMappingsByEntityType(Plugin.EntityType);
 
-            foreach (var model in models)
+            foreach (var offer in offers)
             {
-                var offerModel = model.ToModel();
+                var offerModel = offer.ToModel();
 
                 var sotdProductIdsFromOffer = allSotdMappings
                     .Where(x => x.EntityId == offerModel.Id)
@@ -340,7 +340,7 @@ namespace ObneRia.Nop.Plugins.SaleOfTheDay.Components
                 // The title is localized from the domain entity, not the mapped model, since
                 // localized values belong to the entity.
                 offerModel.Title =
-                    this._localizationService.GetLocalized(model, x => x.Title,
+                    this._localizationService.GetLocalized(offer, x => x.Title,
                         null, true, true);
 
                 sotdModels.Add(offerModel);
