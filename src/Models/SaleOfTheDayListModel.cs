@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Nop.Web.Framework.Models;
-using ObneRia.Nop.Plugins.SaleOfTheDay.Models;
 
 namespace ObneRia.Nop.Plugins.SaleOfTheDay.Models
 {

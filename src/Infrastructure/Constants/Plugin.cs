@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using ObneRia.Nop.Conditions.Domain;
-using ObneRia.Nop.Plugins.SaleOfTheDay.Infrastructure.Constants;
 using ObneRia.Nop.Framework.Domain.Enums;
 
 namespace ObneRia.Nop.Plugins.SaleOfTheDay.Infrastructure.Constants
